@@ -31,7 +31,8 @@ namespace Zennovik.Core.Business
 
             // For collections, DbEntityType records the element type while ObjectType keeps the
             // collection's own type, so the receiver can read both.
-            if (entity.IsList() || entity.IsGenericIEnumerableType())
+            bool isEntityList = entity.IsList() || entity.IsGenericIEnumerableType();
+            if (isEntityList)
             {
                 entityType = entity.GetType().GetGenericElementType();
             }
@@ -44,7 +45,7 @@ namespace Zennovik.Core.Business
             {
                 OperationType = operationType,
                 DbEntityType = entityType.AssemblyQualifiedNameWithNoVersion(),
-                IsEntityList = true,
+                IsEntityList = isEntityList,
                 ObjectType = entity.GetType().AssemblyQualifiedNameWithNoVersion(),
                 Entity = await entity.SerializeAsync(ReferenceLoopHandling.Ignore, true)
             };
@@ -54,10 +55,10 @@ namespace Zennovik.Core.Business
 
         public static string ConvertNameToWords(this string name)
         {
-            // Splits before each capital letter except the first: "ControllerName" gives
-            // "Controller Name", and "HTTPMethod" gives "H T T P Method". Regex.Split throws on a
-            // null name.
-            string[] parts = Regex.Split(name, "(?<!^)(?=[A-Z])|(?<=[a-z])(?=[A-Z])");
+            // Splits before a capital that follows a lower-case letter, and before the last capital
+            // of a run that a lower-case letter follows: "ControllerName" gives "Controller Name",
+            // and "HTTPMethod" gives "HTTP Method". Regex.Split throws on a null name.
+            string[] parts = Regex.Split(name, "(?<=[A-Z])(?=[A-Z][a-z])|(?<=[a-z])(?=[A-Z])");
 
             return string.Join(" ", parts);
         }

@@ -14,8 +14,8 @@ namespace Zennovik.Core.Business
 
         public static string ToKebabFormat(this string value, string prefix = "", params string[] values)
         {
-            prefix = string.IsNullOrEmpty(prefix) ? "" : prefix.ToKebabFormat() + (values.Length > 0 ? "-" : "");
-            return prefix + string.Join("-", values.Select(s => s.ToKebabFormat()));
+            prefix = string.IsNullOrEmpty(prefix) ? "" : prefix.ToKebabFormat() + "-";
+            return prefix + string.Join("-", values.Prepend(value).Select(s => s.ToKebabFormat()));
         }
 
         public static string ToKebabFormat(this Type type, bool addNamespace = true)

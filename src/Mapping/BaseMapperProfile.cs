@@ -1,5 +1,7 @@
 using AutoMapper;
 using FieldDataManagement.Domain.Entities;
+using Zennovik.Core.Domain;
+using Zennovik.Core.Domain.Models;
 
 namespace Zennovik.Core.Business.Mapping;
 
@@ -13,5 +15,10 @@ public class BaseMapperProfile : Profile
         // ReverseMap also allows mapping from the model back to the entity.
         CreateMap<AggregatedData, AggregatedDataModel>()
             .ReverseMap();
+
+        CreateMap<AppGuard, AppGuardDto>();
+        CreateMap<AppGuardModel, AppGuard>();
+        CreateMap<AppGuardClaim, AppGuardClaimDto>();
+        CreateMap<AppGuardClaimModel, AppGuardClaim>();
     }
 }

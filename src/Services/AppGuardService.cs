@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Audit.Core;
+using Zennovik.Core.Domain.Enums;
 using Newtonsoft.Json; 
 using System.Security.Claims; 
 using Microsoft.AspNetCore.Http; 
@@ -14,7 +14,6 @@ using Zennovik.Core.Business.DataAccess;
 using Zennovik.Core.Business.Services.Interfaces; 
 using Zennovik.Core.Common; 
 using Zennovik.Core.Domain;
-using Zennovik.Core.Domain.Constants; 
 using Zennovik.Core.Domain.Contracts; 
 using Zennovik.Core.Domain.Models; 
 

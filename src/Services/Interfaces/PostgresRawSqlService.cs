@@ -78,12 +78,7 @@ public class PostgresRawSqlService : IRawSqlService
 
         var query = $"UPDATE {QuoteIdentifier(tableName)} SET {columns} WHERE {conditions}";
         await using var connection = CreateConnection();
-        // The final ToDictionary throws if the entity and the filter share a property name,
-        // because Concat keeps both keys.
-        var mergedParams = properties.ToDictionary(p => p.Name, p => p.GetValue(entity))
-            .Concat(filter.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(filter)))
-            .ToDictionary(kv => kv.Key, kv => kv.Value);
-        return await connection.ExecuteAsync(query, mergedParams);
+        return await connection.ExecuteAsync(query, MergeObjects(entity, filter));
     }
 
     public async Task<object> AggregateAsync(string functionName, string propertyName, string tableName,
@@ -145,8 +140,7 @@ public class PostgresRawSqlService : IRawSqlService
 
     private static string SafeFunctionName(string functionName)
     {
-        // An empty name passes this check and produces "(col)", which is not an aggregate call.
-        if (!Regex.IsMatch(functionName ?? string.Empty, @"^\w*$"))
+        if (!Regex.IsMatch(functionName ?? string.Empty, @"^\w+$"))
             throw new ArgumentException("Invalid aggregate function name.", nameof(functionName));
         return functionName;
     }
@@ -317,8 +311,7 @@ public class PostgresRawSqlService : IRawSqlService
     }
 
     /// <summary>
-    /// Unlike the merge in UpdateAsync, a name present in both objects takes obj2's value instead
-    /// of throwing.
+    /// A name present in both objects takes obj2's value.
     /// </summary>
     private static object MergeObjects(object obj1, object obj2)
     {

@@ -1,0 +1,7 @@
+namespace Zennovik.Core.Domain.Enums;
+
+public enum DBOperationType
+{
+    Sync,
+    Update
+}

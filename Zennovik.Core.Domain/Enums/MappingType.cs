@@ -1,0 +1,6 @@
+namespace Zennovik.Core.Domain.Enums;
+
+public enum MappingType
+{
+    List
+}
