@@ -1,6 +1,7 @@
 using AutoMapper;
 using FieldDataManagement.Domain.Entities;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using Microsoft.Extensions.DependencyInjection;
 using My.App;
 using Zennovik.Core.Business.EntityMappings;
@@ -33,7 +34,7 @@ namespace Zennovik.Core.Business.Tests
 
     public class WidgetConfiguration : IEntityTypeConfiguration<Widget>
     {
-        public void Configure(Microsoft.EntityFrameworkCore.Metadata.Builders.EntityTypeBuilder<Widget> builder)
+        public void Configure(EntityTypeBuilder<Widget> builder)
         {
             builder.ToTable("widgets").HasKey(w => w.Code);
         }
