@@ -1,5 +1,3 @@
-using Microsoft.EntityFrameworkCore;
-
 namespace Zennovik.Core.Business.DataAccess;
 
 public class Repository<T> : IRepository<T> where T : class
@@ -16,11 +14,6 @@ public class Repository<T> : IRepository<T> where T : class
     public T GetById(object id, bool tracking)
     {
         var entity = _context.Set<T>().Find(id);
-        if (!tracking && entity != null)
-        {
-            _context.Entry(entity).State = EntityState.Detached;
-        }
-
-        return entity;
+        return tracking || entity == null ? entity : (T)_context.Entry(entity).CurrentValues.ToObject();
     }
 }
