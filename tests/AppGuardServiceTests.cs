@@ -43,7 +43,7 @@ public class AppGuardServiceTests : IAsyncLifetime
         _service.CreateAysnc(new AppGuard { ApplicationName = application, ControllerName = "Orders", ActionName = action, HttpMethod = "POST" });
 
     [Fact]
-    public async Task Job10_CreateListAndFindRules()
+    public async Task CreateListAndFindRules()
     {
         var application = Guid.NewGuid().ToString();
         var first = await Create(application, "Create");
@@ -58,7 +58,7 @@ public class AppGuardServiceTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task Job11_UpdatePublishesDatabaseSyncOnlyWhenAsked()
+    public async Task UpdatePublishesDatabaseSyncOnlyWhenAsked()
     {
         var application = Guid.NewGuid().ToString();
         var created = await Create(application, "Create");
@@ -78,7 +78,7 @@ public class AppGuardServiceTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task Job12_ClaimsCreateListUpdateAndPublish()
+    public async Task ClaimsCreateListUpdateAndPublish()
     {
         var rule = await Create(Guid.NewGuid().ToString(), "Create");
         var claim = await _service.CreateClaimAysnc(new AppGuardClaimModel { AppGuardId = rule.Id, ClaimType = "role", ClaimValue = "admin" });
@@ -96,7 +96,7 @@ public class AppGuardServiceTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task Job13_RolePermissionsOfOneRoleOrSeveral()
+    public async Task RolePermissionsOfOneRoleOrSeveral()
     {
         var (admin, editor, guest) = (Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());
         var context = _scope.ServiceProvider.GetRequiredService<BaseDbContext>();

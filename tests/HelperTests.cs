@@ -43,7 +43,7 @@ namespace Zennovik.Core.Business.Tests
     public class HelperTests
     {
         [Fact]
-        public void Job1_ControllerNamesAndWords()
+        public void ControllerNamesAndWords()
         {
             Assert.Equal("Home", "HomeController".GetControllerName());
             Assert.Equal("About", "About".GetControllerName());
@@ -53,7 +53,7 @@ namespace Zennovik.Core.Business.Tests
         }
 
         [Fact]
-        public void Job2_BrokerNamesKeepTheTypeAfterTheAppName()
+        public void BrokerNamesKeepTheTypeAfterTheAppName()
         {
             var type = typeof(Order);
             Assert.Equal("my-app-order", type.GetQueueName());
@@ -71,7 +71,7 @@ namespace Zennovik.Core.Business.Tests
         }
 
         [Fact]
-        public async Task Job3_DatabaseSyncFlagsOnlyListsAsLists()
+        public async Task DatabaseSyncFlagsOnlyListsAsLists()
         {
             var rule = new AppGuard { Id = Guid.NewGuid(), ApplicationName = "Shop" };
 
@@ -88,7 +88,7 @@ namespace Zennovik.Core.Business.Tests
         }
 
         [Fact]
-        public void Job4_JsonStoreAsEntityOrModelData()
+        public void JsonStoreAsEntityOrModelData()
         {
             var reading = new Reading { Name = "a", Count = 2 };
 
@@ -109,7 +109,7 @@ namespace Zennovik.Core.Business.Tests
         }
 
         [Fact]
-        public async Task Job5_JsonStoreConverterReadsStoredJsonBack()
+        public async Task JsonStoreConverterReadsStoredJsonBack()
         {
             IJsonStoreConverter converter = new DefaultJsonStoreConverter();
             var json = new Reading { Name = "a", Count = 2, Value = 1.5 }.ToJsonStoreObject<Reading>().EntityData;
@@ -127,7 +127,7 @@ namespace Zennovik.Core.Business.Tests
         }
 
         [Fact]
-        public void Job6_TypeOperationsPerTypeName()
+        public void TypeOperationsPerTypeName()
         {
             var operations = new DefaultTypeOperationCollection();
             var first = new DefaultTypeOperation();
@@ -145,7 +145,7 @@ namespace Zennovik.Core.Business.Tests
         }
 
         [Fact]
-        public void Job7_ConnectionIdsPerKey()
+        public void ConnectionIdsPerKey()
         {
             var mapping = new ConnectionMapping<string>();
             mapping.Add("user", "c1");
@@ -160,7 +160,7 @@ namespace Zennovik.Core.Business.Tests
         }
 
         [Fact]
-        public void Job8_AggregatedDataMapsToItsDtosAndBack()
+        public void AggregatedDataMapsToItsDtosAndBack()
         {
             var mapper = new ServiceCollection().AddAutoMapper(typeof(BaseMapperProfile))
                 .BuildServiceProvider().GetRequiredService<IMapper>();
@@ -175,7 +175,7 @@ namespace Zennovik.Core.Business.Tests
         }
 
         [Fact]
-        public void Job9_EntityConfigurationsFromAssembly()
+        public void EntityConfigurationsFromAssembly()
         {
             var modelBuilder = new ModelBuilder();
             modelBuilder.AddEntityConfigurationsFromAssembly(typeof(WidgetConfiguration).Assembly);

@@ -32,66 +32,66 @@ public class RawSqlServiceTests
     }
 
     [Fact]
-    public async Task Job14_SelectInsertUpdateExecuteAndScalar()
+    public async Task SelectInsertUpdateExecuteAndScalar()
     {
-        await CreateTable("items14");
+        await CreateTable("crud_items");
 
-        Assert.Equal(1, await _sql.InsertAsync("INSERT INTO items14 (\"Id\", \"Name\", \"Price\") VALUES (@Id, @Name, @Price)", parameters: new { Id = 1, Name = "pen", Price = 2m }));
-        Assert.Equal(1, await _sql.InsertAsync("items14", new Item { Id = 2, Name = "ink", Price = 4m }));
-        Assert.Equal(1, await _sql.UpdateAsync("UPDATE items14 SET \"Price\" = @Price WHERE \"Id\" = @Id", new { Id = 1, Price = 3m }));
-        Assert.Equal(1, await _sql.UpdateAsync("items14", new Item { Id = 2, Name = "blue ink", Price = 5m }, new { Id = 2 }));
+        Assert.Equal(1, await _sql.InsertAsync("INSERT INTO crud_items (\"Id\", \"Name\", \"Price\") VALUES (@Id, @Name, @Price)", parameters: new { Id = 1, Name = "pen", Price = 2m }));
+        Assert.Equal(1, await _sql.InsertAsync("crud_items", new Item { Id = 2, Name = "ink", Price = 4m }));
+        Assert.Equal(1, await _sql.UpdateAsync("UPDATE crud_items SET \"Price\" = @Price WHERE \"Id\" = @Id", new { Id = 1, Price = 3m }));
+        Assert.Equal(1, await _sql.UpdateAsync("crud_items", new Item { Id = 2, Name = "blue ink", Price = 5m }, new { Id = 2 }));
 
-        var items = (await _sql.SelectAsync<Item>("SELECT * FROM items14 ORDER BY \"Id\"")).ToList();
+        var items = (await _sql.SelectAsync<Item>("SELECT * FROM crud_items ORDER BY \"Id\"")).ToList();
         Assert.Equal(new[] { 3m, 5m }, items.Select(i => i.Price));
-        Assert.Equal(new[] { "pen", "blue ink" }, (await _sql.SelectAsync<Item, string>("items14", i => i.Name)).OrderByDescending(n => n));
+        Assert.Equal(new[] { "pen", "blue ink" }, (await _sql.SelectAsync<Item, string>("crud_items", i => i.Name)).OrderByDescending(n => n));
 
-        Assert.Equal(2, await _sql.ExecuteAsync("UPDATE items14 SET \"Price\" = \"Price\" + 1"));
-        Assert.Equal(10m, await _sql.ExecuteScalarAsync<decimal>("SELECT SUM(\"Price\") FROM items14"));
+        Assert.Equal(2, await _sql.ExecuteAsync("UPDATE crud_items SET \"Price\" = \"Price\" + 1"));
+        Assert.Equal(10m, await _sql.ExecuteScalarAsync<decimal>("SELECT SUM(\"Price\") FROM crud_items"));
     }
 
     [Fact]
-    public async Task Job15_AggregatesWithAndWithoutFilter()
+    public async Task AggregatesWithAndWithoutFilter()
     {
-        await CreateTable("items15");
-        await _sql.InsertAsync("items15", new Item { Id = 1, Name = "pen", Price = 2m });
-        await _sql.InsertAsync("items15", new Item { Id = 2, Name = "ink", Price = 5m });
+        await CreateTable("aggregate_items");
+        await _sql.InsertAsync("aggregate_items", new Item { Id = 1, Name = "pen", Price = 2m });
+        await _sql.InsertAsync("aggregate_items", new Item { Id = 2, Name = "ink", Price = 5m });
 
-        Assert.Equal(7m, await _sql.AggregateAsync("SUM", "Price", "items15"));
-        Assert.Equal(1L, await _sql.AggregateAsync<long>("COUNT", "Id", "items15", new { Name = "pen" }));
-        await Assert.ThrowsAsync<ArgumentException>(() => _sql.AggregateAsync("", "Price", "items15"));
+        Assert.Equal(7m, await _sql.AggregateAsync("SUM", "Price", "aggregate_items"));
+        Assert.Equal(1L, await _sql.AggregateAsync<long>("COUNT", "Id", "aggregate_items", new { Name = "pen" }));
+        await Assert.ThrowsAsync<ArgumentException>(() => _sql.AggregateAsync("", "Price", "aggregate_items"));
     }
 
     [Fact]
-    public async Task Job16_TransactionCommitKeepsAndRollbackDrops()
+    public async Task TransactionCommitKeepsAndRollbackDrops()
     {
-        await CreateTable("items16");
+        await CreateTable("transaction_items");
 
         var transaction = await _sql.BeginTransactionAsync();
         using (var connection = transaction.Connection)
         {
-            await _sql.ExecuteRawAsync("INSERT INTO items16 (\"Id\", \"Name\", \"Price\") VALUES (@Id, @Name, @Price)", new { Id = 1, Name = "pen", Price = 2m }, transaction);
-            await _sql.InsertTypedAsync("items16", new Item { Id = 2, Name = "ink", Price = 4m }, transaction);
-            await _sql.UpdateTypedAsync("items16", new Item { Id = 2, Name = "ink", Price = 6m }, new { Id = 2 }, transaction);
-            Assert.Equal(2, (await _sql.QueryAsync<Item>("SELECT * FROM items16", null, transaction)).Count);
+            await _sql.ExecuteRawAsync("INSERT INTO transaction_items (\"Id\", \"Name\", \"Price\") VALUES (@Id, @Name, @Price)", new { Id = 1, Name = "pen", Price = 2m }, transaction);
+            await _sql.InsertTypedAsync("transaction_items", new Item { Id = 2, Name = "ink", Price = 4m }, transaction);
+            await _sql.UpdateTypedAsync("transaction_items", new Item { Id = 2, Name = "ink", Price = 6m }, new { Id = 2 }, transaction);
+            Assert.Equal(2, (await _sql.QueryAsync<Item>("SELECT * FROM transaction_items", null, transaction)).Count);
             transaction.Commit();
         }
 
         transaction = await _sql.BeginTransactionAsync();
         using (var connection = transaction.Connection)
         {
-            await _sql.InsertTypedAsync("items16", new Item { Id = 3, Name = "cap", Price = 1m }, transaction);
-            Assert.Equal("cap", (await _sql.QuerySingleAsync<Item>("SELECT * FROM items16 WHERE \"Id\" = @Id", new { Id = 3 }, transaction)).Name);
+            await _sql.InsertTypedAsync("transaction_items", new Item { Id = 3, Name = "cap", Price = 1m }, transaction);
+            Assert.Equal("cap", (await _sql.QuerySingleAsync<Item>("SELECT * FROM transaction_items WHERE \"Id\" = @Id", new { Id = 3 }, transaction)).Name);
             transaction.Rollback();
         }
 
-        Assert.Null(await _sql.QueryFirstOrDefaultAsync<Item>("SELECT * FROM items16 WHERE \"Id\" = @Id", new { Id = 3 }));
-        Assert.Equal(6m, (await _sql.QuerySingleAsync<Item>("SELECT * FROM items16 WHERE \"Id\" = @Id", new { Id = 2 })).Price);
-        Assert.Equal(2L, (long)(await _sql.QuerySingleAsync("SELECT COUNT(*) AS n FROM items16")).n);
-        Assert.Equal("pen", (string)(await _sql.QueryFirstOrDefaultAsync("SELECT \"Name\" FROM items16 ORDER BY \"Id\"")).Name);
+        Assert.Null(await _sql.QueryFirstOrDefaultAsync<Item>("SELECT * FROM transaction_items WHERE \"Id\" = @Id", new { Id = 3 }));
+        Assert.Equal(6m, (await _sql.QuerySingleAsync<Item>("SELECT * FROM transaction_items WHERE \"Id\" = @Id", new { Id = 2 })).Price);
+        Assert.Equal(2L, (long)(await _sql.QuerySingleAsync("SELECT COUNT(*) AS n FROM transaction_items")).n);
+        Assert.Equal("pen", (string)(await _sql.QueryFirstOrDefaultAsync("SELECT \"Name\" FROM transaction_items ORDER BY \"Id\"")).Name);
     }
 
     [Fact]
-    public async Task Job17_DatabaseExists()
+    public async Task DatabaseExists()
     {
         Assert.True(await _sql.DatabaseExistsAsync(_postgres.Configuration["PG_MICROSERVICE_DB_NAME"]));
         Assert.False(await _sql.DatabaseExistsAsync("no_such_database"));
