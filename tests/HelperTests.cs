@@ -157,6 +157,12 @@ namespace Zennovik.Core.Business.Tests
             mapping.Remove("user", "c2");
             Assert.Equal(0, mapping.Count);
             Assert.Empty(mapping.GetConnections("user"));
+
+            mapping.Add("user", "c3");
+            mapping.Add("user", "c4");
+            foreach (var connectionId in mapping.GetConnections("user"))
+                mapping.Add("user", connectionId + "-copy");
+            Assert.Equal(4, mapping.GetConnections("user").Count());
         }
 
         [Fact]

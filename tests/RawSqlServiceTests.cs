@@ -59,6 +59,7 @@ public class RawSqlServiceTests
         Assert.Equal(7m, await _sql.AggregateAsync("SUM", "Price", "aggregate_items"));
         Assert.Equal(1L, await _sql.AggregateAsync<long>("COUNT", "Id", "aggregate_items", new { Name = "pen" }));
         await Assert.ThrowsAsync<ArgumentException>(() => _sql.AggregateAsync("", "Price", "aggregate_items"));
+        Assert.Equal(5m, await _sql.AggregateAsync<Item, decimal>("MAX", i => i.Price, "aggregate_items"));
     }
 
     [Fact]

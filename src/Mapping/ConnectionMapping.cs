@@ -27,14 +27,16 @@ public class ConnectionMapping<T>
     }
 
     /// <summary>
-    /// Takes no lock, and the live set is returned. Iterating it while Add or Remove run on another
-    /// thread can throw.
+    /// Returns a copy taken under the lock, so it can be iterated while Add or Remove run.
     /// </summary>
     public IEnumerable<string> GetConnections(T key)
     {
-        return _connections.TryGetValue(key, out var connections)
-            ? connections
-            : Enumerable.Empty<string>();
+        lock (_connections)
+        {
+            return _connections.TryGetValue(key, out var connections)
+                ? connections.ToList()
+                : Enumerable.Empty<string>();
+        }
     }
 
     public void Remove(T key, string connectionId)

@@ -13,7 +13,7 @@ public interface IRawSqlService
     Task<int> UpdateAsync<T>(string tableName, T entity, object filter);
     Task<object> AggregateAsync(string functionName, string propertyName, string tableName, object filter = null);
     Task<T> AggregateAsync<T>(string functionName, string propertyName, string tableName, object filter = null);
-    Task<T> AggregateAsync<T>(string functionName, Expression<Func<T, object>> propertySelector, string tableName, object filter = null);
+    Task<TResult> AggregateAsync<TSource, TResult>(string functionName, Expression<Func<TSource, object>> propertySelector, string tableName, object filter = null);
     Task<int> ExecuteAsync(string query, object parameters = null);
     Task<T> ExecuteScalarAsync<T>(string query, object parameters = null);
     Task<IDbTransaction> BeginTransactionAsync();

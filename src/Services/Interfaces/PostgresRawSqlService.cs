@@ -106,13 +106,13 @@ public class PostgresRawSqlService : IRawSqlService
         return await connection.ExecuteScalarAsync<T>(query, filter);
     }
 
-    public async Task<T> AggregateAsync<T>(string functionName, Expression<Func<T, object>> propertySelector,
+    public async Task<TResult> AggregateAsync<TSource, TResult>(string functionName, Expression<Func<TSource, object>> propertySelector,
         string tableName, object filter = null)
     {
-        // Works only when the selector body is a plain member access. A value-type member is
-        // wrapped in Convert and fails the cast.
-        var propertyName = ((MemberExpression)propertySelector.Body).Member.Name;
-        return await AggregateAsync<T>(functionName, propertyName, tableName, filter);
+        // A value-type member is wrapped in Convert, so the member is read from its operand.
+        var body = propertySelector.Body is UnaryExpression unary ? unary.Operand : propertySelector.Body;
+        var propertyName = ((MemberExpression)body).Member.Name;
+        return await AggregateAsync<TResult>(functionName, propertyName, tableName, filter);
     }
 
     public async Task<int> ExecuteAsync(string query, object parameters = null)
